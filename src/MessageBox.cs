@@ -289,7 +289,7 @@ namespace Welranix.Windows.Forms
 				// Pre-increment runs before the subtraction. With Timeout = 5 the label shows 5
 				// right after decoration, then 4, 3, 2, 1, 0, and the default button is pressed on
 				// the tick where seconds reaches 5.
-				string text = GetFormattedCountdownText(Timeout - (seconds = ++seconds), false);
+				string text = GetFormattedCountdownText(Timeout - ++seconds, false);
 				if (label != null) label.Text = text;
 
 				if (seconds >= Timeout)
@@ -657,7 +657,7 @@ namespace Welranix.Windows.Forms
 				}
 				// Children are identified by window handle alone, which keeps Remove and the Icon
 				// and Text checks consistent.
-				return (IntPtr)((MessageBoxChild)obj).Handle == Handle;
+				return ((MessageBoxChild)obj).Handle == Handle;
 			}
 
 			public override int GetHashCode()
