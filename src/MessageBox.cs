@@ -477,7 +477,7 @@ namespace Welranix.Windows.Forms
 				buttons = new List<MessageBoxChild>(4);
 			}
 
-			public void Add(MessageBoxChild child)
+			public new void Add(MessageBoxChild child)
 			{
 				// The class name is compared case-insensitively. For STATIC, a later match
 				// replaces an earlier one.
@@ -501,7 +501,7 @@ namespace Welranix.Windows.Forms
 				base.Add(child);
 			}
 
-			public Boolean Remove(MessageBoxChild child)
+			public new bool Remove(MessageBoxChild child)
 			{
 				if (child.Equals(icon))
 					icon = null;
@@ -512,7 +512,7 @@ namespace Welranix.Windows.Forms
 				return base.Remove(child);
 			}
 
-			public void Clear()
+			public new void Clear()
 			{
 				icon = null;
 				text = null;
