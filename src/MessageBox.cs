@@ -195,33 +195,33 @@ namespace Welranix.Windows.Forms
 			// A null or empty format falls back to the resource format.
 			if (string.IsNullOrEmpty(format)) format = Welranix.Windows.Properties.Resources.MessageBox_TimeoutTextFormat;
 
-			string temp;
+			string text;
 			try
 			{
-				temp = string.Format(format, remaining);
+				text = string.Format(format, remaining);
 			}
 			catch (FormatException ex)
 			{
 				if (throwError) throw ex;
-				temp = string.Format(Resources.MessageBox_TimeoutTextFormat);
+				text = string.Format(Resources.MessageBox_TimeoutTextFormat);
 			}
 
-			return temp;
+			return text;
 		}
 
 		private string GetCaption()
 		{
 			// With no caption, the title is the icon's enum name, or the resource caption when
 			// there is no icon.
-			string temp = caption;
-			if (string.IsNullOrEmpty(temp))
+			string title = caption;
+			if (string.IsNullOrEmpty(title))
 			{
 				if (icon != MessageBoxIcon.None)
-					temp = icon.ToString();
+					title = icon.ToString();
 				else
-					temp = Resources.MessageBox_Caption;
+					title = Resources.MessageBox_Caption;
 			}
-			return temp;
+			return title;
 		}
 
 		public DialogResult ShowDialog()
@@ -401,16 +401,16 @@ namespace Welranix.Windows.Forms
 
 		private bool EnumChildren(IntPtr hWnd, IntPtr param)
 		{
-			StringBuilder buffer = new StringBuilder(1024);
-			StringBuilder caption = new StringBuilder(1024);
+			StringBuilder className = new StringBuilder(1024);
+			StringBuilder windowText = new StringBuilder(1024);
 			NativeMethods.RECT lpRect = new NativeMethods.RECT();
-			NativeMethods.GetClassName(hWnd, buffer, 1024);
-			NativeMethods.GetWindowText(hWnd, caption, 1024);
+			NativeMethods.GetClassName(hWnd, className, 1024);
+			NativeMethods.GetWindowText(hWnd, windowText, 1024);
 			NativeMethods.GetWindowRect(hWnd, ref lpRect);
 			int style = NativeMethods.GetWindowLong(hWnd, (int)NativeMethods.WindowLongHandle.GWL_STYLE);
 			int id = NativeMethods.GetWindowLong(hWnd, (int)NativeMethods.WindowLongHandle.GWL_ID);
 
-			childWindowList.Add(new MessageBoxChild(hWnd, buffer.ToString(), caption.ToString(), lpRect, style, id));
+			childWindowList.Add(new MessageBoxChild(hWnd, className.ToString(), windowText.ToString(), lpRect, style, id));
 			// Returning true continues the enumeration over all child windows.
 			return true;
 		}
