@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Text;
-using Welranix.Windows.Forms;
 using Welranix.Windows.Properties;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -193,7 +192,7 @@ namespace Welranix.Windows.Forms
 		{
 			string format = timeoutTextFormat;
 			// A null or empty format falls back to the resource format.
-			if (string.IsNullOrEmpty(format)) format = Welranix.Windows.Properties.Resources.MessageBox_TimeoutTextFormat;
+			if (string.IsNullOrEmpty(format)) format = Resources.MessageBox_TimeoutTextFormat;
 
 			string text;
 			try
